@@ -1112,6 +1112,22 @@ namespace DIBCOM
 
         public int UnregisterWindowHandleByName(String windowName)
         {
+            try
+            {
+                // As for a handle: the registration is cleared only when FindWindow finds the
+                // registered window under this class name.
+                if (RegisteredWindowHandle == FindWindow(windowName, null))
+                {
+                    RegisteredWindowHandle = IntPtr.Zero;
+                    Log("UnregisterWindowHandleByName: Incoming name (" + windowName + ") matches. Success.", "Audit", TraceEventType.Information);
+                }
+            }
+            catch (Exception e)
+            {
+                Log("UnregisterWindowHandleByName: " + e.ToString(), "Exception", TraceEventType.Error);
+                return 1;
+            }
+
             return 0;
         }
 
@@ -1297,11 +1313,12 @@ namespace DIBCOM
                         }
 
                         // The stored packet is rebuilt from the raw bytes of every forwarded
-                        // sensor change, open or close. A dropped duplicate returns before this
-                        // point, so it never refreshes the 3-second window; the window is measured
-                        // from the last forwarded packet.
+                        // sensor change, open or close, and keeps its TimeReadOnPort. A dropped
+                        // duplicate returns before this point, so it never refreshes the 3-second
+                        // window; the window is measured from the last forwarded packet.
                         List<byte> list = new List<byte>(packet.Data);
                         currentOpenRegValuePacket = new RegisterValuePacket(list);
+                        currentOpenRegValuePacket.TimeReadOnPort = packet.TimeReadOnPort;
 
                         // In the default unchecked context a long-to-int cast keeps only the low
                         // 32 bits. The window receives that truncated value as lParam.

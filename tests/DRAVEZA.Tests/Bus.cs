@@ -112,12 +112,13 @@ namespace DRAVEZA.Tests
         }
 
         /// <summary>
-        /// Waits until the stand-in printed that it read the frame that starts with these bytes.
+        /// Waits until the stand-in printed, so many times, that it read the frame that starts with
+        /// these bytes.
         /// </summary>
-        public void WaitForFrame(List<byte> body)
+        public void WaitForFrame(List<byte> body, int times = 1)
         {
             string line = "< " + Frames.Hex(body);
-            WaitFor(() => this.Printed().Any(l => l != null && l.StartsWith(line)), line);
+            WaitFor(() => this.Printed().Count(l => l != null && l.StartsWith(line)) >= times, line);
         }
 
         private static IntPtr OnMessage(IntPtr hwnd, uint msg, IntPtr wParam, IntPtr lParam)
