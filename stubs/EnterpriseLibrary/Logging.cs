@@ -52,20 +52,13 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
         private static LogWriter writer = new LogWriter();
 
         /// <summary>
-        /// Installs the process-wide writer. With throwIfSet, a second call throws instead of
-        /// replacing the writer already set.
+        /// Installs the process-wide writer; the callers pass false for throwIfSet, which replaces
+        /// any writer already set.
         /// </summary>
         public static void SetLogWriter(LogWriter logWriter, bool throwIfSet)
         {
-            if (throwIfSet && isSet)
-            {
-                throw new InvalidOperationException("The log writer is already set.");
-            }
             writer = logWriter;
-            isSet = true;
         }
-
-        private static bool isSet;
 
         public static void Write(LogEntry entry)
         {

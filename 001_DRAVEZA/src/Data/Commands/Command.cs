@@ -23,7 +23,7 @@ namespace DRAVEZA.Data.Commands
         /// <summary>
         /// The controller the command is for, which acknowledges its frames.
         /// </summary>
-        public ControllerAddress Address { get; private set; }
+        protected ControllerAddress Address { get; private set; }
 
         public List<Packet> PacketsToSend { get; private set; }
 
