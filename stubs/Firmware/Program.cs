@@ -1,5 +1,5 @@
 // Firmware stand-in: plays the controllers on the bus (a device this machine lacks) at the far
-// end of a pseudo-terminal pair, as /work/shared/PROTOCOL.md ("The firmware stand-in") describes.
+// end of a pseudo-terminal pair, with the frames that the DRAVEZA.Data packets build.
 // It echoes every byte it reads, frames what it reads by the check bytes, answers register reads
 // with the value it holds, stores register writes, acknowledges other frames from the PC longer
 // than 16 bytes, and takes `set` / `change` lines on standard input. Every frame read (`<`) and

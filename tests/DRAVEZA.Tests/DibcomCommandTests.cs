@@ -5,7 +5,7 @@ namespace DRAVEZA.Tests
 {
     /// <summary>
     /// DIBCOM's commands as a host calls them, against the firmware stand-in: each returns its
-    /// result and puts the frame of PROTOCOL.md on the line.
+    /// result and puts the frame that the DRAVEZA.Data packets build on the line.
     /// </summary>
     [Collection("bus")]
     public class DibcomCommandTests

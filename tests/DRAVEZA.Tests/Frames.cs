@@ -6,7 +6,8 @@ using DRAVEZA.Data.Utilities;
 namespace DRAVEZA.Tests
 {
     /// <summary>
-    /// Builds test frames by hand from PROTOCOL.md's table and prints frames as hex.
+    /// Builds test frames by hand, as the DRAVEZA.Data packets build them and
+    /// <c>Utility.TryToConvert</c> recognises them, and prints frames as hex.
     /// </summary>
     internal static class Frames
     {
