@@ -186,7 +186,7 @@ namespace DRAVEZA
 
       // Logging is set up first so that failures while reading the configuration below can be
       // logged.
-      this.InitializeLogWriter();
+      IBSerialPort.InitializeLogWriter();
 
       pendingRegisterReads = new Dictionary<long, int>();
 
@@ -229,6 +229,9 @@ namespace DRAVEZA
     /// </summary>
     private static String GetComPort()
     {
+      // The base constructor call runs this before the constructor body, so logging is set up
+      // here first.
+      IBSerialPort.InitializeLogWriter();
       String val = String.Empty;
       try
       {
@@ -369,7 +372,7 @@ namespace DRAVEZA
       Logger.Write(entry);
     }
 
-    private void InitializeLogWriter()
+    private static void InitializeLogWriter()
     {
       // Create default LogWriter from configuration file.
       IConfigurationSource configurationSource =
@@ -415,6 +418,10 @@ namespace DRAVEZA
                 // go through the normal branch because the flag is now cleared.
                 this.ProcessByte((byte)this.ReadByte());
               }
+              else
+              {
+                this.ReadByte();
+              }
               timeLastByteReceived = DateTime.Now;
             }
             else
@@ -427,9 +434,9 @@ namespace DRAVEZA
       }
       catch (Exception ex)
       {
-        // The exception is logged and then thrown again on the serial event thread.
+        // The exception is logged and not thrown again: on the serial event thread it would end
+        // the process.
         IBSerialPort.Log(ex);
-        throw;
       }
     }
 
@@ -1076,21 +1083,27 @@ namespace DRAVEZA
       // The pending read is recorded before sending so the parser can tie the reply to this
       // register. An older entry for the same address is replaced, so only one read per device is
       // tracked, and the entry is removed once the command ends or times out.
-      if (this.pendingRegisterReads == null)
+      lock (myLock)
       {
-        this.pendingRegisterReads = new Dictionary<long, int>();
+        if (this.pendingRegisterReads == null)
+        {
+          this.pendingRegisterReads = new Dictionary<long, int>();
+        }
+        if (this.pendingRegisterReads.ContainsKey(address.ToLong()))
+        {
+          this.pendingRegisterReads.Remove(address.ToLong());
+        }
+        this.pendingRegisterReads.Add(address.ToLong(), register);
       }
-      if (this.pendingRegisterReads.ContainsKey(address.ToLong()))
-      {
-        this.pendingRegisterReads.Remove(address.ToLong());
-      }
-      this.pendingRegisterReads.Add(address.ToLong(), register);
 
       ExecuteCommand(cmd);
 
-      if (this.pendingRegisterReads != null)
+      lock (myLock)
       {
-        this.pendingRegisterReads.Remove(address.ToLong());
+        if (this.pendingRegisterReads != null)
+        {
+          this.pendingRegisterReads.Remove(address.ToLong());
+        }
       }
 
       var props = new Dictionary<string, object>();
@@ -1114,21 +1127,27 @@ namespace DRAVEZA
       if (cmd == null)
         return 0;
 
-      if (this.pendingRegisterReads == null)
+      lock (myLock)
       {
-        this.pendingRegisterReads = new Dictionary<long, int>();
+        if (this.pendingRegisterReads == null)
+        {
+          this.pendingRegisterReads = new Dictionary<long, int>();
+        }
+        if (this.pendingRegisterReads.ContainsKey(address.ToLong()))
+        {
+          this.pendingRegisterReads.Remove(address.ToLong());
+        }
+        this.pendingRegisterReads.Add(address.ToLong(), 0);
       }
-      if (this.pendingRegisterReads.ContainsKey(address.ToLong()))
-      {
-        this.pendingRegisterReads.Remove(address.ToLong());
-      }
-      this.pendingRegisterReads.Add(address.ToLong(), 0);
 
       ExecuteCommand(cmd);
 
-      if (this.pendingRegisterReads != null)
+      lock (myLock)
       {
-        this.pendingRegisterReads.Remove(address.ToLong());
+        if (this.pendingRegisterReads != null)
+        {
+          this.pendingRegisterReads.Remove(address.ToLong());
+        }
       }
 
       var props = new Dictionary<string, object>();
@@ -1445,9 +1464,13 @@ namespace DRAVEZA
         this.sentPacketStack.Peek().TimedOut = true;
         Log(new Exception("Timeout occurred"));
       }
-      if (this.sentPacketStack.Count > 0)
+      // The receive thread peeks at the stack under myLock, so the pop takes it too.
+      lock (myLock)
       {
-        this.sentPacketStack.Pop();
+        if (this.sentPacketStack.Count > 0)
+        {
+          this.sentPacketStack.Pop();
+        }
       }
     }
 

@@ -101,6 +101,17 @@ namespace DRAVEZA.Tests
             this.firmware.StandardInput.Flush();
         }
 
+        /// <summary>
+        /// Puts bytes on the line from the controllers' side, as a controller would send them.
+        /// </summary>
+        public void Send(byte[] bytes)
+        {
+            using (var line = new FileStream(ConfigurationManager.AppSettings["ComPort"] + "-fw", FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+            {
+                line.Write(bytes, 0, bytes.Length);
+            }
+        }
+
         public static void WaitFor(Func<bool> condition, string what, int milliseconds = 3000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);

@@ -123,6 +123,15 @@ namespace DRAVEZA.Tests
         }
 
         [Fact]
+        public void BadBytesAreDroppedUntilTheLineIsQuiet()
+        {
+            this.bus.Send(Enumerable.Repeat((byte)1, 300).ToArray());
+            Thread.Sleep(500);
+            this.bus.Type("change 0A000008 2 1");
+            WaitFor(Open, 2, 0x0A000008);
+        }
+
+        [Fact]
         public void ARegisterReadsAnswerIsNotReported()
         {
             this.bus.Type("set 0A000007 2 1");

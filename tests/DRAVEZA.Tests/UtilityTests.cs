@@ -74,6 +74,7 @@ namespace DRAVEZA.Tests
                 Tuple.Create(ToController(21, DM, 16, "E0 05 07"), typeof(RegisterWritePacket)),
                 Tuple.Create(Frames.Make(25, PC, 10, TOWER), typeof(EndTransactionPacket)),
                 Tuple.Create(Frames.Make(25, DM + " " + PC, 12, "01"), typeof(OpenDrawerResponsePacket)),
+                Tuple.Create(Frames.Make(25, NSDM + " " + PC, 12, "01"), typeof(OpenDrawerResponsePacket)),
                 Tuple.Create(ToController(16, DM, 10, "03 00 55"), typeof(NewCommandPacket)),
                 Tuple.Create(ToController(16, DM, 10, "03 00 20"), typeof(EndCommandPacket)),
                 Tuple.Create(Frames.Make(16, "01 00 00 0A 01 00 00 00 00 00 00 00 BB 5C"), typeof(UserAssignHexPacket)),

@@ -584,9 +584,10 @@ namespace DRAVEZA.Data.Utilities
             if (data.Count == 25)
             {
                 // Byte 3 holds the controller type code. These are the same codes the
-                // acknowledgement checks use: 10, 26, 42, 12 and 11. What separates a response
+                // acknowledgement checks use: 10, 6, 26, 42, 12 and 11. What separates a response
                 // from an acknowledgement is the length, 25 bytes against 16.
                 if (data[3] == 10 ||
+                    data[3] == 6 ||
                     data[3] == 26 ||
                     data[3] == 42 ||
                     data[3] == 12 ||
