@@ -106,7 +106,9 @@ namespace DIBCOM
             }
             catch (Exception e)
             {
-                // The exception is not rethrown, so the COM client still receives an instance.
+                // The exception is logged, which queues it for ReturnLastError, and not rethrown,
+                // so the COM client still receives an instance.
+                Log("Error in DIBCOM constructor. " + e.ToString(), "Exception", TraceEventType.Error);
                 Dispose();
             }
         }
@@ -132,12 +134,13 @@ namespace DIBCOM
             {
                 if (disposing)
                 {
-                    // Free any other managed objects here.
+                    // Free any other managed objects here. The port is shared by every instance, so
+                    // only this instance's handler is taken off it.
                     try
                     {
                         if (ibSerialPort != null)
                         {
-                            ibSerialPort.Dispose();
+                            ibSerialPort.OnPacketReceived -= ibSerialPort_OnPacketReceived;
                         }
                     }
                     catch (Exception e)
@@ -983,6 +986,10 @@ namespace DIBCOM
             catch (Exception e)
             {
                 Log("Error creating and executing ibSerialPort.ReadRegister object. " + e.ToString(), "Exception", TraceEventType.Error);
+                if (pendingRegisterReads.ContainsKey(location.ToLong()))
+                {
+                    pendingRegisterReads.Remove(location.ToLong());
+                }
                 return returnValue;
             }
             return returnValue;
@@ -1214,7 +1221,7 @@ namespace DIBCOM
                     long incomingAddressLong = registerValuePacket.Address.ToLong();
                     byte? incomingRegister = registerValuePacket.Register;
                     byte? incomingRegisterValue = registerValuePacket.RegisterValue;
-                    Log("DIBCOM.ProcessingIncomingPacket: is register value packet - addr: " + registerValuePacket.Address.ToString() + " reg: " + registerValuePacket.Register.Value.ToString(), "Audit", TraceEventType.Information);
+                    Log("DIBCOM.ProcessingIncomingPacket: is register value packet - addr: " + registerValuePacket.Address.ToString() + " reg: " + registerValuePacket.Register.ToString(), "Audit", TraceEventType.Information);
                     // Sanity check - these have to be set else something wrong with the packet.
                     if (incomingRegister == null)
                     {

@@ -132,6 +132,16 @@ namespace DRAVEZA.Tests
         }
 
         [Fact]
+        public void AnotherInstanceReleasedLeavesThisOneAlone()
+        {
+            new global::DIBCOM.DIBCOM().Dispose();
+            this.bus.Type("change 0A00000B 2 1");
+            WaitFor(Open, 2, 0x0A00000B);
+            Thread.Sleep(200);
+            Assert.Equal(1, Bus.Messages().Count(m => m[0] == Open));
+        }
+
+        [Fact]
         public void ARegisterReadsAnswerIsNotReported()
         {
             this.bus.Type("set 0A000007 2 1");
