@@ -32,7 +32,7 @@ namespace DRAVEZA.Data.Utilities
                 //for responses. These register values will not be preceeded by a
                 //register read since the read was not triggered by a CabinetSource.
                 //This is a special case
-                if (DRAVEZA.Data.Utilities.Utility.IsDrawerModuleRegisterValuePacket(data))
+                if (IsDrawerModuleRegisterValuePacket(data))
                 {
                     DrawerModuleRegisterValuePacket dmrvp = new DrawerModuleRegisterValuePacket(data);
                     if (pendingRegisterReads.ContainsKey(dmrvp.Address.ToLong()))
@@ -50,7 +50,7 @@ namespace DRAVEZA.Data.Utilities
                         }
                     }
                 }
-                if (DRAVEZA.Data.Utilities.Utility.IsNonSensorDrawerModuleRegisterValuePacket(data))
+                if (IsNonSensorDrawerModuleRegisterValuePacket(data))
                 {
                     NonSensorDrawerModuleRegisterValuePacket dmrvp = new NonSensorDrawerModuleRegisterValuePacket(data);
                     if (pendingRegisterReads.ContainsKey(dmrvp.Address.ToLong()))
@@ -62,7 +62,7 @@ namespace DRAVEZA.Data.Utilities
                         }
                     }
                 }
-                if (DRAVEZA.Data.Utilities.Utility.IsFlexRegisterValuePacket(data))
+                if (IsFlexRegisterValuePacket(data))
                 {
                     FlexDrawerRegisterValuePacket frvp = new FlexDrawerRegisterValuePacket(data);
                     if (pendingRegisterReads.ContainsKey(frvp.Address.ToLong()))
@@ -75,7 +75,7 @@ namespace DRAVEZA.Data.Utilities
                     }
                 }
                 
-                if (DRAVEZA.Data.Utilities.Utility.IsSIARegisterValuePacket(data))
+                if (IsSIARegisterValuePacket(data))
                 {
                     SIARegisterValuePacket siarvp = new SIARegisterValuePacket(data);
                     if (pendingRegisterReads.ContainsKey(siarvp.Address.ToLong()))
@@ -87,7 +87,7 @@ namespace DRAVEZA.Data.Utilities
                         }
                     }
                 }
-                if (DRAVEZA.Data.Utilities.Utility.IsELMRegisterValuePacket(data))
+                if (IsELMRegisterValuePacket(data))
                 {
                     ELMRegisterValuePacket elmrvp = new ELMRegisterValuePacket(data);
                     if (pendingRegisterReads.ContainsKey(elmrvp.Address.ToLong()))
@@ -99,7 +99,7 @@ namespace DRAVEZA.Data.Utilities
                         }
                     }
                 }
-                if (DRAVEZA.Data.Utilities.Utility.IsSupplyTowerRegisterValuePacket(data))
+                if (IsSupplyTowerRegisterValuePacket(data))
                 {
                     SupplyCabinetRegisterValuePacket scrvp = new SupplyCabinetRegisterValuePacket(data);
                     if (pendingRegisterReads.ContainsKey(scrvp.Address.ToLong()))
@@ -115,7 +115,7 @@ namespace DRAVEZA.Data.Utilities
                 // The generic register value check comes last because every typed register value
                 // frame above also passes it. A pending read for a controller type with no typed
                 // branch is still matched here.
-                if (DRAVEZA.Data.Utilities.Utility.IsRegisterValuePacket(data))
+                if (IsRegisterValuePacket(data))
                 {
                     RegisterValuePacket rvp = new RegisterValuePacket(data);
                     if (pendingRegisterReads.ContainsKey(rvp.Address.ToLong()))
@@ -135,14 +135,14 @@ namespace DRAVEZA.Data.Utilities
             //This packet, which is part of the commmand and control packet set, is related to 
             //the user assignment functionality on the standard drawer modules. It is not needed 
             //for non-sensor drawer modules since their addresses are assigned in the factory.
-            if (DRAVEZA.Data.Utilities.Utility.IsUserAssignHex(data))
+            if (IsUserAssignHex(data))
             {
                 return new UserAssignHexPacket();
             }
             #endregion
 
             #region - NewCommandPacket Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsNewCommandPacket(data))
+            if (IsNewCommandPacket(data))
             {
                 return new NewCommandPacket(data);
             }
@@ -150,7 +150,7 @@ namespace DRAVEZA.Data.Utilities
             #endregion
 
             #region - EndCommandPacket -
-            if (DRAVEZA.Data.Utilities.Utility.IsEndCommandPacket(data))
+            if (IsEndCommandPacket(data))
             {
                 return new EndCommandPacket(data);
             }
@@ -158,11 +158,11 @@ namespace DRAVEZA.Data.Utilities
 
             #region - Register Read Packet Final Checks -
             //Register Write must come before Register Read because they are similar packet types
-            if (DRAVEZA.Data.Utilities.Utility.IsRegisterWritePacket(data))
+            if (IsRegisterWritePacket(data))
             {
                 return new RegisterWritePacket(data);
             }
-            if (DRAVEZA.Data.Utilities.Utility.IsRegisterReadPacket(data))
+            if (IsRegisterReadPacket(data))
             {
                 return new RegisterReadPacket(data);
             }
@@ -173,7 +173,7 @@ namespace DRAVEZA.Data.Utilities
 
             #region - End Transaction Packet Type checks -
             //EndTransaction must come before Register Value packets because they are similar packet types
-            if (DRAVEZA.Data.Utilities.Utility.IsEndTransactionPacket(data))
+            if (IsEndTransactionPacket(data))
             {
                return new EndTransactionPacket(data);
             }
@@ -181,7 +181,7 @@ namespace DRAVEZA.Data.Utilities
 
             #region - Intrusion Alert Packet Final Checks -
             //IntrusionAlert must come before Register Value packets because they are similar packet types
-            if (DRAVEZA.Data.Utilities.Utility.IsIntrusionAlertPacket(data))
+            if (IsIntrusionAlertPacket(data))
             {
                 return new IntrusionAlertPacket(data);
             }
@@ -189,7 +189,7 @@ namespace DRAVEZA.Data.Utilities
 
             #region - New SIA Intrusion Alert Packet Final Checks -
             //IntrusionAlert must come before Register Value packets because they are similar packet types
-            if (DRAVEZA.Data.Utilities.Utility.IsNewSIAIntrusionAlertPacket(data))
+            if (IsNewSIAIntrusionAlertPacket(data))
             {
                 return new NewIntrusionAlertPacket(data);
             }
@@ -197,7 +197,7 @@ namespace DRAVEZA.Data.Utilities
 
             #region - New SIA Jam Alert Packet Final Checks -
             //JamAlert must come before Register Value packets because they are similar packet types
-            if (DRAVEZA.Data.Utilities.Utility.IsNewSIAJamAlertPacket(data))
+            if (IsNewSIAJamAlertPacket(data))
             {
                 return new SIAJamPacket(data);
             }
@@ -207,21 +207,21 @@ namespace DRAVEZA.Data.Utilities
             // Open frames are told apart by length and by the controller type code in byte 7.
             // Flex, DrawerModule and NonSensorDrawerModule frames are all 34 bytes and differ only
             // in that code.
-            if (DRAVEZA.Data.Utilities.Utility.IsFlexDrawerOpenPacket(data))
+            if (IsFlexDrawerOpenPacket(data))
             {
                 return new FlexDrawerOpenPacket(data);
             }
             #endregion
 
             #region - SIA Index Open Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsSIAIndexOpenPacket(data))
+            if (IsSIAIndexOpenPacket(data))
             {
                 return new SIAIndexOpenPacket(data);
             }
             #endregion
 
             #region - SIA Index Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsSIAIndexPacket(data))
+            if (IsSIAIndexPacket(data))
             {
                 return new SIAIndexPacket(data);
             }
@@ -232,56 +232,56 @@ namespace DRAVEZA.Data.Utilities
             // They run after the fixed-length SIA index checks but before the SIA open check, so a
             // 31-byte frame with byte 12 equal to 0x41 becomes NewSIAOpenPacket even when byte 17
             // is 0xd7.
-            if (DRAVEZA.Data.Utilities.Utility.IsNewSIAIndexOpenPacket(data))
+            if (IsNewSIAIndexOpenPacket(data))
             {
                 return new NewSIAIndexOpenPacket(data);
             }
             #endregion
 
             #region - New SIA Open Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsNewSIAOpenPacket(data))
+            if (IsNewSIAOpenPacket(data))
             {
                 return new NewSIAOpenPacket(data);
             }
             #endregion
 
             #region - SIA Open Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsSIAOpenPacket(data))
+            if (IsSIAOpenPacket(data))
             {
                 return new SIAOpenPacket(data);
             }
             #endregion
 
             #region - DrawerModule Open Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsDrawerModuleOpenPacket(data))
+            if (IsDrawerModuleOpenPacket(data))
             {
                 return new DrawerModuleOpenPacket(data);
             }
             #endregion
 
             #region - NonSensorDrawerModule Open Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsNonSensorDrawerModuleOpenPacket(data))
+            if (IsNonSensorDrawerModuleOpenPacket(data))
             {
                 return new NonSensorDrawerModuleOpenPacket(data);
             }
             #endregion
 
             #region - ELM Open Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsELMOpenPacket(data))
+            if (IsELMOpenPacket(data))
             {
                 return new ELMOpenPacket(data);
             }
             #endregion
 
             #region - SupplyCabinet Open Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsSupplyCabinetOpenPacket(data))
+            if (IsSupplyCabinetOpenPacket(data))
             {
                 return new SupplyCabinetOpenPacket(data);
             }
             #endregion
 
             #region - OpenDrawer Response Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsOpenDrawerResponsePacket(data))
+            if (IsOpenDrawerResponsePacket(data))
             {
                 return new OpenDrawerResponsePacket(data);
             }
@@ -289,7 +289,7 @@ namespace DRAVEZA.Data.Utilities
 
             #region - Flex Drawer Sensor Change Packet Final Checks -
             //FlexDrawerSensorChangePacket must come before Register Value packets because they are similar packet types
-            if (DRAVEZA.Data.Utilities.Utility.IsFlexDrawerSensorChangePacket(data))
+            if (IsFlexDrawerSensorChangePacket(data))
             {
                 return new FlexDrawerSensorChangePacket(data);
             }
@@ -297,7 +297,7 @@ namespace DRAVEZA.Data.Utilities
 
             #region - Standard Drawer Module Sensor Change Packet Final Checks -
             //StandardDrawerModuleSensorChangePacket must come before Register Value packets because they are similar packet types
-            if (DRAVEZA.Data.Utilities.Utility.IsDrawerModuleDrawerSensorChangePacket(data))
+            if (IsDrawerModuleDrawerSensorChangePacket(data))
             {
                 return new DrawerModuleSensorChangePacket(data);
             }
@@ -305,7 +305,7 @@ namespace DRAVEZA.Data.Utilities
 
             #region - SIA Sensor Change Packet Final Checks -
             //SIASensorChangePacket must come before Register Value packets because they are similar packet types
-            if (DRAVEZA.Data.Utilities.Utility.IsSIASensorChangePacket(data))
+            if (IsSIASensorChangePacket(data))
             {
                 return new SIASensorChangePacket(data);
             }
@@ -313,7 +313,7 @@ namespace DRAVEZA.Data.Utilities
 
             #region - ELM Sensor Change Packet Final Checks -
             //ELMSensorChangePacket must come before Register Value packets because they are similar packet types
-            if (DRAVEZA.Data.Utilities.Utility.IsELMSensorChangePacket(data))
+            if (IsELMSensorChangePacket(data))
             {
                 return new ELMSensorChangePacket(data);
             }
@@ -321,7 +321,7 @@ namespace DRAVEZA.Data.Utilities
 
             #region - Supply Cabinet Sensor Change Packet Final Checks -
             //SupplyCabinetSensorChangePacket must come before Register Value packets because they are similar packet types
-            if (DRAVEZA.Data.Utilities.Utility.IsSupplyCabinetSensorChangePacket(data))
+            if (IsSupplyCabinetSensorChangePacket(data))
             {
                 return new SupplyCabinetSensorChangePacket(data);
             }
@@ -330,49 +330,49 @@ namespace DRAVEZA.Data.Utilities
             #region - DrawerModule Register Value Packet Final Checks -
             // Reached only for register value frames that none of the sensor-change or alert
             // checks claimed, for example a DrawerModule frame with register 8 or higher.
-            if (DRAVEZA.Data.Utilities.Utility.IsDrawerModuleRegisterValuePacket(data))
+            if (IsDrawerModuleRegisterValuePacket(data))
             {
                 return new DrawerModuleRegisterValuePacket(data);
             }
             #endregion
 
             #region - NonSensorDrawerModule Register Value Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsNonSensorDrawerModuleRegisterValuePacket(data))
+            if (IsNonSensorDrawerModuleRegisterValuePacket(data))
             {
                 return new NonSensorDrawerModuleRegisterValuePacket(data);
             }
             #endregion
 
             #region - FlexDrawer Register Value Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsFlexRegisterValuePacket(data))
+            if (IsFlexRegisterValuePacket(data))
             {
                 return new FlexDrawerRegisterValuePacket(data);
             }
             #endregion
 
             #region - SIA Register Value Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsSIARegisterValuePacket(data))
+            if (IsSIARegisterValuePacket(data))
             {
                 return new SIARegisterValuePacket(data);
             }
             #endregion
 
             #region - ELM Register Value Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsELMRegisterValuePacket(data))
+            if (IsELMRegisterValuePacket(data))
             {
                 return new ELMRegisterValuePacket(data);
             }
             #endregion
 
             #region - SupplyCabinet Register Value Packet Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsSupplyTowerRegisterValuePacket(data))
+            if (IsSupplyTowerRegisterValuePacket(data))
             {
                 return new SupplyCabinetRegisterValuePacket(data);
             }
             #endregion
 
             #region - Generic RegisterValuePacket Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsRegisterValuePacket(data))
+            if (IsRegisterValuePacket(data))
             {
                 return new RegisterValuePacket(data);
             }
@@ -382,49 +382,49 @@ namespace DRAVEZA.Data.Utilities
             // The per-controller acknowledgement checks must stay ahead of the firmware
             // acknowledgement check. That check accepts any 16-byte frame with byte 10 equal to 3,
             // so it would swallow all of these.
-            if (DRAVEZA.Data.Utilities.Utility.IsFlexDrawerOpenAckPacket(data))
+            if (IsFlexDrawerOpenAckPacket(data))
             {
                 return new FlexDrawerOpenAckPacket(data);
             }
             #endregion
 
             #region - DrawerModuleOpenAck Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsDrawerModuleOpenAckPacket(data))
+            if (IsDrawerModuleOpenAckPacket(data))
             {
                 return new DrawerModuleOpenAckPacket(data);
             }
             #endregion
 
             #region - NonSensorDrawerModuleOpenAck Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsNonSensorDrawerModuleOpenAckPacket(data))
+            if (IsNonSensorDrawerModuleOpenAckPacket(data))
             {
                 return new NonSensorDrawerModuleOpenAckPacket(data);
             }
             #endregion
 
             #region - SIADrawerOpenAck Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsSIADrawerOpenAckPacket(data))
+            if (IsSIADrawerOpenAckPacket(data))
             {
                 return new SIADrawerOpenAckPacket(data);
             }
             #endregion            
 
             #region - ELMOpenAck Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsELMOpenAckPacket(data))
+            if (IsELMOpenAckPacket(data))
             {
                 return new ELMOpenAckPacket(data);
             }
             #endregion
 
             #region - SupplyTowerOpenAck Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsSupplyTowerOpenAckPacket(data))
+            if (IsSupplyTowerOpenAckPacket(data))
             {
                 return new SupplyCabinetOpenAckPacket(data);
             }
             #endregion
 
             #region - FirmwareAckPacket Final Checks -
-            if (DRAVEZA.Data.Utilities.Utility.IsFirmwareAckPacket(data))
+            if (IsFirmwareAckPacket(data))
             {
                 return new FirmwareAckPacket(data);
             }
