@@ -583,15 +583,15 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 25)
             {
-                // Byte 3 holds the controller type code. These are the same codes the
-                // acknowledgement checks use: 10, 6, 26, 42, 12 and 11. What separates a response
-                // from an acknowledgement is the length, 25 bytes against 16.
-                if (data[3] == 10 ||
-                    data[3] == 6 ||
-                    data[3] == 26 ||
-                    data[3] == 42 ||
-                    data[3] == 12 ||
-                    data[3] == 11)
+                // Byte 3 holds the controller type code. These are the same types the
+                // acknowledgement checks name. What separates a response from an acknowledgement
+                // is the length, 25 bytes against 16.
+                if (data[3] == (byte)Constants.ControllerType.DrawerModule ||
+                    data[3] == (byte)Constants.ControllerType.NonSensorDrawerModule ||
+                    data[3] == (byte)Constants.ControllerType.Flex ||
+                    data[3] == (byte)Constants.ControllerType.SIA ||
+                    data[3] == (byte)Constants.ControllerType.SupplyTower ||
+                    data[3] == (byte)Constants.ControllerType.ELM)
                 {
                     return true;
                 }
@@ -708,7 +708,7 @@ namespace DRAVEZA.Data.Utilities
             // the controller type.
             if (data.Count == 16)
             {
-                if ((data[10] == 3) && (data[3] == 26))
+                if ((data[10] == 3) && (data[3] == (byte)Constants.ControllerType.Flex))
                 {
                     return true;
                 }
@@ -726,7 +726,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 16)
             {
-                if ((data[10] == 3) && (data[3] == 10))
+                if ((data[10] == 3) && (data[3] == (byte)Constants.ControllerType.DrawerModule))
                 {
                     return true;
                 }
@@ -744,7 +744,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 16)
             {
-                if ((data[10] == 3) && (data[3] == 6))
+                if ((data[10] == 3) && (data[3] == (byte)Constants.ControllerType.NonSensorDrawerModule))
                 {
                     return true;
                 }
@@ -762,7 +762,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 16)
             {
-                if ((data[10] == 3) && (data[3] == 12))
+                if ((data[10] == 3) && (data[3] == (byte)Constants.ControllerType.SupplyTower))
                 {
                     return true;
                 }
@@ -780,7 +780,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 16)
             {
-                if ((data[10] == 3) && (data[3] == 42))
+                if ((data[10] == 3) && (data[3] == (byte)Constants.ControllerType.SIA))
                 {
                     return true;
                 }
@@ -861,7 +861,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 16)
             {
-                if ((data[10] == 3) && (data[3] == 11))
+                if ((data[10] == 3) && (data[3] == (byte)Constants.ControllerType.ELM))
                 {
                     return true;
                 }
@@ -881,7 +881,7 @@ namespace DRAVEZA.Data.Utilities
             // already separates them from the 34-byte drawer open frames.
             if (data.Count == 46)
             {
-                if (data[7] == 11)
+                if (data[7] == (byte)Constants.ControllerType.ELM)
                 {
                     return true;
                 }
@@ -899,7 +899,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 49)
             {
-                if (data[7] == 12)
+                if (data[7] == (byte)Constants.ControllerType.SupplyTower)
                 {
                     return true;
                 }
@@ -917,7 +917,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 34)
             {
-                if (data[7] == 26)
+                if (data[7] == (byte)Constants.ControllerType.Flex)
                 {
                     return true;
                 }
@@ -935,7 +935,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 34)
             {
-                if (data[7] == 10)
+                if (data[7] == (byte)Constants.ControllerType.DrawerModule)
                 {
                     return true;
                 }
@@ -953,7 +953,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 34)
             {
-                if (data[7] == 6)
+                if (data[7] == (byte)Constants.ControllerType.NonSensorDrawerModule)
                 {
                     return true;
                 }
@@ -969,11 +969,11 @@ namespace DRAVEZA.Data.Utilities
             {
                 return false;
             }
-            // Old-style SIA frames are exactly 31 bytes with type code 42 in byte 7. Byte 17
+            // Old-style SIA frames are exactly 31 bytes with the SIA type code in byte 7. Byte 17
             // separates index-open (0xd5), index (0xd3) and open (0xd7).
             if (data.Count == 31)
             {
-                if ((data[7] == 42) && (data[17] == 0xd5))
+                if ((data[7] == (byte)Constants.ControllerType.SIA) && (data[17] == 0xd5))
                 {
                     return true;
                 }
@@ -997,7 +997,7 @@ namespace DRAVEZA.Data.Utilities
             // A count above 30 guarantees that index 29 exists before it is read.
             if (data.Count > 30)
             {
-                if ((data[7] == 42) && (data[29] == 0x46))
+                if ((data[7] == (byte)Constants.ControllerType.SIA) && (data[29] == 0x46))
                 {
                     return true;
                 }
@@ -1022,7 +1022,7 @@ namespace DRAVEZA.Data.Utilities
             // any SIA frame of 31 bytes or more with byte 12 equal to 0x41 matches.
             if (data.Count > 30)
             {
-                if ((data[7] == 42) && (data[12] == 0x41))
+                if ((data[7] == (byte)Constants.ControllerType.SIA) && (data[12] == 0x41))
                 {
                     return true;
                 }
@@ -1040,7 +1040,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 31)
             {
-                if ((data[7] == 42) && (data[17] == 0xd3))
+                if ((data[7] == (byte)Constants.ControllerType.SIA) && (data[17] == 0xd3))
                 {
                     return true;
                 }
@@ -1058,7 +1058,7 @@ namespace DRAVEZA.Data.Utilities
             }
             if (data.Count == 31)
             {
-                if (data[7] == 42 && (data[17] == 0xd7))
+                if (data[7] == (byte)Constants.ControllerType.SIA && (data[17] == 0xd7))
                 {
                     return true;
                 }
