@@ -626,71 +626,71 @@ namespace DRAVEZA
       if (regChangePacket is FlexDrawerSensorChangePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(FlexDrawerOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as FlexDrawerSensorChangePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is SIASensorChangePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(SIADrawerOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as SIASensorChangePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is IntrusionAlertPacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(SIADrawerOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as IntrusionAlertPacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is NewIntrusionAlertPacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(SIADrawerOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as NewIntrusionAlertPacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is SIAJamPacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(SIADrawerOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as SIAJamPacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is ELMSensorChangePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(ELMOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as ELMSensorChangePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is DrawerModuleSensorChangePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(DrawerModuleOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as DrawerModuleSensorChangePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is SupplyCabinetSensorChangePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(SupplyCabinetOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as SupplyCabinetSensorChangePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is SIARegisterValuePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(SIADrawerOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as SIARegisterValuePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is FlexDrawerRegisterValuePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(FlexDrawerOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as FlexDrawerRegisterValuePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is DrawerModuleRegisterValuePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(DrawerModuleOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as DrawerModuleRegisterValuePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is ELMRegisterValuePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(ELMOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as ELMRegisterValuePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
       else if (regChangePacket is SupplyCabinetRegisterValuePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(SupplyCabinetOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as SupplyCabinetRegisterValuePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       } else if (regChangePacket is NonSensorDrawerModuleRegisterValuePacket)
       {
         this.lastAckPacketsReceived.TryGetValue(typeof(NonSensorDrawerModuleOpenAckPacket), out ackPack);
-        packetToSend = GetResponsePacket(ackPack, regChangePacket as NonSensorDrawerModuleRegisterValuePacket);
+        packetToSend = GetResponsePacket(ackPack, regChangePacket);
       }
 
       if (packetToSend != null)
@@ -1155,10 +1155,6 @@ namespace DRAVEZA
       props.Add("Register", 0);
       Log("ReadRegister", props);
 
-      int? val = cmd.Value;
-      if (val == null)
-        return 0;
-
       if (cmd.Value.HasValue)
         return cmd.Value.Value;
 
@@ -1436,8 +1432,6 @@ namespace DRAVEZA
       // seconds that is at most four resends after the first write.
       while ((!this.sentPacketStack.Peek().ReadOnPort || !this.sentPacketStack.Peek().AckReceived) && timeoutDate > DateTime.Now)
       {
-        bool pR = this.sentPacketStack.Peek().ReadOnPort;
-        bool pA = this.sentPacketStack.Peek().AckReceived;
         if (retryDate < DateTime.Now)
         {
           try
