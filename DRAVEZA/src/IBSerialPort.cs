@@ -793,11 +793,11 @@ namespace DRAVEZA
       byte sensorBytes = regChangePacket.Data[12];
       byte sensorLow = (byte) (sensorBytes & 0x0F);
 
-      byte oldLow = (byte) (oldValue & 0xF0);
+      byte oldHigh = (byte) (oldValue & 0xF0);
 
       // The high nibble comes from the acknowledgement's byte 12 and the low nibble from the
       // sensor packet's byte 12. For example, ack 0x83 with sensor 0x25 gives 0x80 | 0x05 = 0x85.
-      byte openByte = (byte) (oldLow | sensorLow);
+      byte openByte = (byte) (oldHigh | sensorLow);
       List<byte> data = new List<byte>(new byte[] { 1,
                                          0,
                                          0,
