@@ -1080,7 +1080,6 @@ namespace DIBCOM
         public int RegisterWindowHandleById(int incomingHandle)
         {
             int retInt = 0;
-            String strRet = String.Empty; ;
             try
             {
                 // The handle is stored before SendMessage, which blocks until the window handles
@@ -1091,8 +1090,7 @@ namespace DIBCOM
                 // The SendMessage result is only logged. This method returns 0 whatever that
                 // result is, and also when an exception is caught.
                 retInt = SendMessage((IntPtr)incomingHandle, WM_USER3_LEGACY_DRAVEZA_ACTIVATE, 0, 0);
-                strRet = retInt.ToString();
-                Log("RegisterWindowHandleById: Return value = " + strRet, "Audit", TraceEventType.Information);
+                Log("RegisterWindowHandleById: Return value = " + retInt.ToString(), "Audit", TraceEventType.Information);
             }
             catch (Exception e)
             {
@@ -1215,7 +1213,7 @@ namespace DIBCOM
 
                 // Only packets that are RegisterValuePackets are examined; any other packet type
                 // is ignored without logging.
-                if ((packet as RegisterValuePacket) is RegisterValuePacket)
+                if (packet is RegisterValuePacket)
                 {
                     RegisterValuePacket registerValuePacket = packet as RegisterValuePacket;
                     long incomingAddressLong = registerValuePacket.Address.ToLong();
@@ -1323,8 +1321,7 @@ namespace DIBCOM
                         // sensor change, open or close, and keeps its TimeReadOnPort. A dropped
                         // duplicate returns before this point, so it never refreshes the 3-second
                         // window; the window is measured from the last forwarded packet.
-                        List<byte> list = new List<byte>(packet.Data);
-                        currentOpenRegValuePacket = new RegisterValuePacket(list);
+                        currentOpenRegValuePacket = new RegisterValuePacket(packet.Data);
                         currentOpenRegValuePacket.TimeReadOnPort = packet.TimeReadOnPort;
 
                         // In the default unchecked context a long-to-int cast keeps only the low
