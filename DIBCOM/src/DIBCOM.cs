@@ -872,17 +872,17 @@ namespace DIBCOM
                 return 1;
             }
 
-            Command drawerOpenCommand = null;
+            Command lockDoorsCommand = null;
             try
             {
                 Log("0C type. Calling ibSerialPort.LockSupplyCabinetDoors( " + address + ")", "Audit", TraceEventType.Information);
-                drawerOpenCommand = ibSerialPort.LockSupplyCabinetDoors(location);
-                if (drawerOpenCommand == null)
+                lockDoorsCommand = ibSerialPort.LockSupplyCabinetDoors(location);
+                if (lockDoorsCommand == null)
                 {
                     Log("ibSerialPort.LockSupplyCabinetDoors command returned as null.", "Exception", TraceEventType.Error);
                     return 1;
                 }
-                if (drawerOpenCommand.Status != Constants.CommandStatus.Success)
+                if (lockDoorsCommand.Status != Constants.CommandStatus.Success)
                 {
                     Log("ibSerialPort.LockSupplyCabinetDoors command returned as unsuccessful", "Exception", TraceEventType.Error);
                     return 1;
@@ -1022,20 +1022,20 @@ namespace DIBCOM
                 return 1;
             }
 
-            Command readRegisterCommand = null;
+            Command writeRegisterCommand = null;
             try
             {
                 Log("Calling ibSerialPort.WriteToRegister( " + location + "," + register.ToString() + "," + value.ToString() + ")", "Audit", TraceEventType.Information);
                 // Convert.ToByte throws OverflowException outside 0 to 255, so for example 256
                 // ends in the catch below and returns 1.
                 byte byteValue = System.Convert.ToByte(value);
-                readRegisterCommand = ibSerialPort.WriteToRegister(location, register, byteValue);
-                if (readRegisterCommand == null)
+                writeRegisterCommand = ibSerialPort.WriteToRegister(location, register, byteValue);
+                if (writeRegisterCommand == null)
                 {
                     Log("ibSerialPort.WriteToRegister command returned as null.", "Exception", TraceEventType.Error);
                     return 1;
                 }
-                if (readRegisterCommand.Status != Constants.CommandStatus.Success)
+                if (writeRegisterCommand.Status != Constants.CommandStatus.Success)
                 {
                     Log("ibSerialPort.WriteToRegister command returned as unsuccessful", "Exception", TraceEventType.Error);
                     return 1;
